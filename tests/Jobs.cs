@@ -76,11 +76,12 @@ public class Jobs
     [Fact]
     public void Offer_OpensAfterSettlingAndExpiresPastMaxDistance()
     {
-        string output = Run("world\nwait 2.8\nconsole loadout\nwait 0.5\nmove 20 0\nwait 0.1\nconsole loadout\nmove 20 1\nwait 0.1\nscreen");
+        string output = Run("world\nwait 2.8\nconsole loadout\nwait 0.5\nmove 20 0\nwait 0.1\nconsole loadout\nmove 20 1\nwait 0.1\nscreen\nworld\nwait 3.5");
         Assert.Contains("Loadout: waiting for spawn.", output);
         Assert.Contains("Loadout: available (20.0/20 tiles from spawn).", output);
         Assert.Contains("ALERT: Loadout window closed: moved too far from spawn.", output);
         Assert.DoesNotContain("Button", output);
+        Assert.Equal(2, Count(output, "Loadout window opened"));
     }
 
     [Fact]
@@ -112,6 +113,7 @@ public class Jobs
         Assert.Contains("Label: Cost: 35 / 500", screens[1]);
         Assert.Contains("Label: MEDICAL\nImage: bandage\nLabel: Bandage (10)\nLabel: \nButton: -\nLabel: 1\n", screens[1]);
         Assert.Contains("Label: TOOLS", screens[1]);
+        Assert.DoesNotContain("Relic", screens[1]);
         Assert.DoesNotContain("Bandage", screens[2]);
         Assert.Contains("Label: Climbing Rope (25)", screens[2]);
     }
