@@ -24,7 +24,7 @@ namespace CasPrepared
             });
         }
 
-        public static GameObject Spawn(Vector3 position, List<LoadoutOrder.Line> cart)
+        public static void Spawn(Vector3 position, List<LoadoutOrder.Line> cart)
         {
             GameObject crate = Make(Id, position);
             try
@@ -43,7 +43,6 @@ namespace CasPrepared
                 UnityEngine.Object.Destroy(crate);
                 throw;
             }
-            return crate;
         }
 
         private static GameObject Make(string id, Vector3 position)
