@@ -93,7 +93,7 @@ namespace CasPrepared
     /// menu can show up again without restarting the game.
     /// </summary>
     [HarmonyPatch(typeof(WorldGeneration), "Awake")]
-    internal static class WorldGeneration_Awake_CampaignPatch
+    internal static class WorldGeneration_Awake_ResetPatch
     {
         private static void Postfix()
         {
