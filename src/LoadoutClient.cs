@@ -1,5 +1,5 @@
 using System;
-using BepInEx.Logging;
+using System.Collections.Generic;
 using CUCoreLib.Networking;
 using CUCoreLib.Registries;
 using CUCoreLib.Saving;
@@ -188,7 +188,7 @@ namespace CasPrepared
 
         // ---- the buy ---------------------------------------------------------
 
-        public static void Buy(System.Collections.Generic.Dictionary<string, int> selection)
+        public static void Buy(Dictionary<string, int> selection)
         {
             Body body = PlayerCamera.main != null ? PlayerCamera.main.body : null;
             if (!_pending)
@@ -208,7 +208,7 @@ namespace CasPrepared
                 Expire(expired);
                 return;
             }
-            System.Collections.Generic.List<LoadoutOrder.Line> cart;
+            List<LoadoutOrder.Line> cart;
             long cost;
             int count;
             // Build returns a refusal text, or null when the cart can be spawned.
@@ -355,7 +355,7 @@ namespace CasPrepared
                 // does not reopen the offer. State None saves nothing.
                 string state = _record == RunState.Used ? StateUsed
                                : (_record == RunState.Expired || _pending) ? StateExpired
-                               : (string)null;
+                               : null;
                 if (state == null)
                 {
                     return null;
