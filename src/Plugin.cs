@@ -1,5 +1,4 @@
 using BepInEx;
-using BepInEx.Configuration;
 using BepInEx.Logging;
 using HarmonyLib;
 using System;
@@ -25,7 +24,7 @@ namespace CasPrepared
         /// The Harmony id is the plugin GUID.
         /// </summary>
         private readonly Harmony _harmony = new Harmony(ModGUID);
-        internal static ManualLogSource Logger;
+        internal static new ManualLogSource Logger;
         private float _nextErrorLogTime;
         private float _nextGuiErrorLogTime;
 
